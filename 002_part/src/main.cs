@@ -135,7 +135,8 @@ public class main : MonoBehaviour {
 				message.HideGameOver();
 				pause = false;
 				// Gem and tile objects are destroyed before their holders, and the board is left
-				// empty for the next START.
+				// empty for the next START, which gameStart false lets load a new one.
+				gameStart = false;
 				for(int i = 0; i < game.gridX; i++) {
 					for(int j = 0; j < game.gridY; j++) {
 						if(game.gems[i,j] == null) continue;
@@ -365,12 +366,12 @@ public class main : MonoBehaviour {
 				
 				// A landed gem is snapped to its target, written into the grid and removed. i--
 				// keeps the next gem from being skipped after RemoveAt.
-				if(fallingGems[i].x >= fallingGems[i].to.y)
+				if(fallingGems[i].Position.x >= fallingGems[i].to.x)
 				{
 					//oprim pietricica in destinatie
 					game.gems[fallingGems[i].x, fallingGems[i].y] = fallingGems[i];
 					pos = fallingGems[i].Position;
-					pos.x = fallingGems[i].to.y;
+					pos.x = fallingGems[i].to.x;
 					fallingGems[i].Position = pos;
 					fallingGems.RemoveAt(i);
 					i--;
