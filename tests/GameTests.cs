@@ -184,14 +184,20 @@ public class GameTests : IDisposable {
 		Assert.Equal(new KeyValuePair<string, int>("Level 1", 70), self.leaderboard.entries.Single());
 	}
 
+	// The time runs out while gems fall: the old fall must leave the new board whole.
 	[Fact]
 	public void PlayAgainLoadsLevelOneWithANewScore () {
 		StartGame();
-		Board.score = 70;
-		Play("wait " + config.LEVEL_TIME[0], "press PLAY_AGAIN");
+		Deal(SwapMakesRun);
+		Scene.Touches(new Vector3(5, 0, 0), new Vector3(5, 1, 0), true);
+		Until(() => Board.fallingGems.Count > 0);
+		self.time = Board.levelTime;
+		PlayerLoop.Frame();
+		Play("press PLAY_AGAIN");
 		Assert.False(self.message.gameOverPanel.activeInHierarchy || self.pause);
 		Assert.Equal(0, Board.score);
 		Assert.InRange(self.timerS.currentAngle, 1, 10);
+		Assert.All(Board.gems.Cast<Gem>(), g => Assert.True(g != null));
 	}
 
 	[Fact]

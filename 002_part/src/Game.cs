@@ -26,10 +26,12 @@ namespace GamePlay.Game {
 
 		/// <summary>
 		/// Lays a dark tile under every cell and a gem ten units to its left, for MoveInitialGems to slide in.
-		/// Level 0 begins a new game.
+		/// Level 0 begins a new game. No gem of the old board falls or goes any more.
 		/// </summary>
 		public void LoadLevel (int n) {
 			level = n;
+			fallingGems.Clear();
+			destroyingGems.Clear();
 			if(n == 0) {
 				score = 0;
 				combo = 0;
