@@ -56,7 +56,7 @@ public class main : MonoBehaviour {
 		
 		// The MoPub prefab is instantiated only when no object with this name is found in the
 		// scene.
-		GameObject MoPubGO = GameObject.Find("MoPub(clone)");
+		GameObject MoPubGO = GameObject.Find("MoPub(Clone)");
 		if(MoPubGO == null) {
 			Instantiate(Resources.Load("MoPub"));
 		}
