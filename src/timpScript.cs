@@ -36,7 +36,6 @@ public class timpScript:MonoBehaviour
 	}
 	
 	public void StartTimer ( float calltime ){
-		bool InvokeSet = true;
 		currentAngle = 0;
 		SectionSize = 0;
 		currentAngleRad= 0;
@@ -50,7 +49,7 @@ public class timpScript:MonoBehaviour
 	    }
 	
 		//if someone hit you again while you are still going you will get 2 animations at a time 
-		if (IsInvoking("BuildMesh") == InvokeSet)
+		if (IsInvoking("BuildMesh"))
 			CancelInvoke("BuildMesh");
 	
 	  	mesh.Clear();
@@ -61,7 +60,7 @@ public class timpScript:MonoBehaviour
 	  	mesh.MarkDynamic();
 	  
 	  	
-		// Free FCgarbage memory
+		// Free garbage memory
 		Resources.UnloadUnusedAssets ();
 		
 		// Zero delay draws the first sector at once.
@@ -81,7 +80,7 @@ public class timpScript:MonoBehaviour
 		// +2 below stays inside the vertex array.
 		CurrentSection = (int)Mathf.Clamp(currentAngle/SectionSize , 0 ,NumberOfSections-1 );
 		
-		currentAngleRad = currentAngle * 0.017453292f ;
+		currentAngleRad = currentAngle * Mathf.Deg2Rad ;
 		LeadingEdge.x = Mathf.Cos(currentAngleRad);
 		LeadingEdge.z = Mathf.Sin(currentAngleRad);
 				
