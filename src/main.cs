@@ -1,10 +1,10 @@
 using UnityEngine;
 using System.Collections;
 
-/// <summary>
-/// Button components scanned on touch release to restore the scale of the focused button.
-/// </summary>
 public class main : MonoBehaviour { 
+	/// <summary>
+	/// Button components scanned on touch release to restore the scale of the focused button.
+	/// </summary>
 	public Button[] buttons;
 	
 	private BaseObject obj;
@@ -93,8 +93,7 @@ public class main : MonoBehaviour {
 			// obj2 holds the first gem picked. A neighbouring second pick starts a swap and clears
 			// it; any other pick becomes the new first pick.
 			if(obj2 != null) {
-				var objPosition = obj.Position;
-				if(game.getAreAdjacent(objPosition.x, objPosition.y, obj2.Position.x, obj2.Position.y)) {
+				if(game.getAreAdjacent(obj.Position.x, obj.Position.y, obj2.Position.x, obj2.Position.y)) {
 					audioM.Play(SoundManger.Audio.SWAP);
 					StartCoroutine(SwapGems(obj, obj2));
 					// Swapping hides the marker again by moving it back off the board.
@@ -213,8 +212,7 @@ public class main : MonoBehaviour {
 			obj = hit.transform.gameObject.GetComponent<BaseObject>();
 			selection.Position = obj.Position;
 			if(obj2 != null) {
-				var objPosition = obj.Position;
-				if(game.getAreAdjacent(objPosition.x, objPosition.y, obj2.Position.x, obj2.Position.y)) {
+				if(game.getAreAdjacent(obj.Position.x, obj.Position.y, obj2.Position.x, obj2.Position.y)) {
 					audioM.Play(SoundManger.Audio.SWAP);
 					StartCoroutine(SwapGems(obj, obj2));
 					selection.Position = new Vector3(1000,1000,0);
