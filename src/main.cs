@@ -522,11 +522,11 @@ public class main : MonoBehaviour {
 		}
 		
 		message.ShowLevelClear();
-		StartCoroutine(StartNextLevel2());
+		StartCoroutine(StartNextLevel());
 	}
 	
 	//Porneste nivelul urmator, daca nu suntem pe ultimul nivel
-	public IEnumerator StartNextLevel2()
+	public IEnumerator StartNextLevel()
 	{
 		for(int i = 0 ; i < game.gridX; i++)
 		{
